@@ -127,11 +127,13 @@ namespace Torrimex.Toolkit.SettingsPanel
                 {
                     // After Invalidate, CanWrite is false, so a dropped property shows an empty
                     // label rather than a new instance.
-                    if (_Property.CanWrite)
+                    if (_Property.CanWrite && (_Property.PropertyType == typeof(String)
+                        || _Property.PropertyType.GetConstructor(Type.EmptyTypes) != null))
                     {
-                        // The created instance is only displayed; the property stays null until
-                        // set is pressed.
-                        Value = Activator.CreateInstance(_Property.PropertyType);
+                        // A string shows empty. The created instance is only displayed; the
+                        // property stays null until set is pressed.
+                        Value = _Property.PropertyType == typeof(String) ? String.Empty
+                            : Activator.CreateInstance(_Property.PropertyType);
                         return;
                     }
                     Label lbl = new Label();
@@ -247,8 +249,10 @@ namespace Torrimex.Toolkit.SettingsPanel
                     // With no selection there is nothing to write.
                     if (cb.SelectedIndex == -1) return;
                     val = cb.Items[cb.SelectedIndex];
-                    // The item text is parsed as a name of the property's enum type.
-                    val = Enum.Parse(_Property.PropertyType, (System.String)val);
+                    // An enum property parses the item text as one of its names; a list
+                    // choice is written as the item text.
+                    if(_Property.PropertyType.IsEnum)
+                        val = Enum.Parse(_Property.PropertyType, (System.String)val);
                 }
 
                 // Read-only properties ignore this.
@@ -264,6 +268,9 @@ namespace Torrimex.Toolkit.SettingsPanel
         {
             try
             {
+                // Clear does not dispose the old editor, so it is disposed here.
+                if(_Control != null)
+                    _Control.Dispose();
                 this.pnlContent.Controls.Clear();
                 // An invalidated property has a null target and shows as empty.
                 this.Value = (_Property.Target != null) ? _Property.GetValue() : null;
@@ -295,7 +302,9 @@ namespace Torrimex.Toolkit.SettingsPanel
                 if(tb != null)
                 {
                     Clipboard.Clear();
-                    Clipboard.SetText(tb.Text);
+                    // The clipboard takes no empty text; an empty row only clears it.
+                    if(tb.Text.Length > 0)
+                        Clipboard.SetText(tb.Text);
                 }
             }
         }

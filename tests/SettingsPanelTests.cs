@@ -70,6 +70,8 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 		[Setting] public Shade Color { get; set; } = Shade.Green;
 		[Setting] public Shade FixedColor { get { return Shade.Red; } }
 		[Setting] public ArrayList Items { get; set; } = new ArrayList { "one", "two" };
+		[Setting] public object Pick { get { return new ArrayList { "a", "b" }; } set { Picked = value; } }
+		public object Picked;
 	}
 
 	public class Spot
@@ -91,6 +93,7 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 	{
 		[Setting] public Box Writable { get; set; }
 		[Setting] public Box ReadOnly { get { return null; } }
+		[Setting] public string Name { get; set; }
 	}
 
 	public class UnregisterSample
@@ -102,6 +105,7 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 	public class MiscSample
 	{
 		[Setting] public string Text { get; set; } = "copied text";
+		[Setting] public string Empty { get; set; } = "";
 	}
 
 	public class SettingsPanelTests
@@ -144,6 +148,25 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 		{
 			typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(control, new object[] { new KeyPressEventArgs(key) });
+		}
+
+		static int modalsClosed;
+
+		// Closes and counts the modal boxes, such as the error box, that open while it runs.
+		static Timer ModalCloser()
+		{
+			modalsClosed = 0;
+			Timer closer = new Timer { Interval = 200 };
+			closer.Tick += delegate
+			{
+				foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+				{
+					open.Close();
+					modalsClosed++;
+				}
+			};
+			closer.Start();
+			return closer;
 		}
 
 		[Fact]
@@ -224,22 +247,12 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 			TextSample obj = new TextSample { Count = 5 };
 			SettingsManager.Instance.Register(obj);
 			using (PropertiesForm form = Open(obj))
-			using (Timer closer = new Timer { Interval = 200 })
+			using (ModalCloser())
 			{
-				bool closed = false;
-				closer.Tick += delegate
-				{
-					foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
-					{
-						open.Close();
-						closed = true;
-					}
-				};
-				closer.Start();
 				TextBox count = Editor<TextBox>(form, "Count");
 				count.Text = "not a number";
 				SetButton(count).PerformClick();
-				Assert.True(closed);
+				Assert.True(modalsClosed > 0);
 				Assert.Equal(5, obj.Count);
 			}
 		}
@@ -285,7 +298,12 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 			ChoiceSample obj = new ChoiceSample();
 			SettingsManager.Instance.Register(obj);
 			using (PropertiesForm form = Open(obj))
+			using (ModalCloser())
+			{
 				Assert.Equal(new[] { "one", "two" }, Editor<ComboBox>(form, "Items").Items.Cast<string>());
+				Editor<ComboBox>(form, "Pick").SelectedIndex = 1;
+				Assert.Equal("b", obj.Picked);
+			}
 		}
 
 		[Fact]
@@ -414,6 +432,7 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 			{
 				Press(Editor<TextBox>(form, "Text"), (char)3);
 				Assert.Equal("copied text", Clipboard.GetText());
+				Press(Editor<TextBox>(form, "Empty"), (char)3);
 			}
 		}
 
@@ -427,6 +446,11 @@ namespace Torrimex.Toolkit.SettingsPanel.Tests
 				Assert.Equal("new box", Editor<TextBox>(form, "Writable").Text);
 				Assert.Null(obj.Writable);
 				Assert.Equal("", Editor<Label>(form, "ReadOnly").Text);
+				TextBox name = Editor<TextBox>(form, "Name");
+				Assert.Equal("", name.Text);
+				name.Text = "named";
+				Press(name, '\r');
+				Assert.Equal("named", obj.Name);
 			}
 		}
 	}
