@@ -43,7 +43,7 @@ namespace Torrimex.Toolkit.SettingsPanel
                     cb.Checked = (bool)value;
                     // A checkbox commits on every toggle, so the set button is hidden.
                     if(_Property.CanWrite)
-                        cb.CheckedChanged += new EventHandler(xb_CheckedChanged);
+                        cb.CheckedChanged += new EventHandler(chk_CheckedChanged);
                     else
                         cb.Enabled = false;
                     ctl = cb;
@@ -288,7 +288,7 @@ namespace Torrimex.Toolkit.SettingsPanel
         private void cb_SelectedIndexChanged(object sender, System.EventArgs e)
         {	Set();	}
 
-        private void xb_CheckedChanged(object sender, System.EventArgs e)
+        private void chk_CheckedChanged(object sender, System.EventArgs e)
         {	Set();	}
 
         private void Setting_KeyPress(object sender, KeyPressEventArgs e)
