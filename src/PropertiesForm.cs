@@ -187,7 +187,7 @@ namespace Torrimex.Toolkit.SettingsPanel
             setting.Location = new Point(0, y);
             // Rows stack downward by the row height, which is 26 pixels as designed.
             y += setting.Height;
-            setting.Anchor = ((AnchorStyles.Top | AnchorStyles.Left));
+            setting.Anchor = AnchorStyles.Top | AnchorStyles.Left;
             return setting;
         }
 
@@ -216,7 +216,7 @@ namespace Torrimex.Toolkit.SettingsPanel
 				if(c is Setting)
 					((Setting)c).RefreshValue();
 				else if (c is TabControl)
-					Refresh(((TabControl)c));
+					Refresh((TabControl)c);
 
 			}
 		}
